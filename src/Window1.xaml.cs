@@ -309,6 +309,8 @@ namespace PianoTouch
         {
             
             this.listbox1.Visibility = Visibility.Hidden;
+            if (listbox1.SelectedItem == null)
+                return;
             int pram = melodyColors[listbox1.SelectedItem.ToString()];
             midiout.ProgramChange(0, pram);
         }
@@ -342,6 +344,10 @@ namespace PianoTouch
             this.Title = AppTitle;
             this.startTime = 0;
             timer.Stop();
+            foreach (var melody in this.melodys.Take(this.playPointer).Where(m => m.IsDown))
+            {
+                midiout.NoteOff(0, 60 + melody.Note);
+            }
             this.playPointer = -1;
             this.playButton.IsEnabled = true;
             this.recordButton.IsEnabled = true;
