@@ -18,7 +18,7 @@ namespace PianoTouch
     /// </summary>
     public partial class Window1 : RibbonWindow
     {
-        private MidiOutput midiout = new PianoTouch.MidiOutput();
+        private MidiOutput midiout = new MidiOutput();
         private const string AppTitle = "ピアノTouch!";
         private Brush selectBrush = new SolidColorBrush(Colors.Azure);
 
@@ -179,7 +179,7 @@ namespace PianoTouch
         private void play(object sender, EventArgs e)
         {
             var melody = this.melodys[this.playPointer];
-            while(this.playStart + melody.Velocity < Environment.TickCount)
+            while(this.playStart + melody.Time < Environment.TickCount)
             {
                 if(melody.IsDown)
                 {
@@ -224,22 +224,22 @@ namespace PianoTouch
         private void keyDown(int id, Rectangle key)
         {
             var token = key.Tag.ToString().Split(',');
-            int blankColor = int.Parse(token[0]);
+            int note = int.Parse(token[0]);
 
-            midiout.NoteOn(0, 60 + blankColor, 127);
+            midiout.NoteOn(0, 60 + note, 127);
             if(startTime != 0)
-                this.melodys.Add(new NoteEvent(blankColor, Environment.TickCount - startTime, true));
+                this.melodys.Add(new NoteEvent(note, Environment.TickCount - startTime, true));
             key.Fill = this.selectBrush;
         }
 
         private void keyUp(int id, Rectangle key)
         {
             var token = key.Tag.ToString().Split(',');
-            int blankColor = int.Parse(token[0]);
+            int note = int.Parse(token[0]);
 
-            midiout.NoteOff(0, 60 + blankColor);
+            midiout.NoteOff(0, 60 + note);
             if (startTime != 0)
-                this.melodys.Add(new NoteEvent(blankColor, Environment.TickCount - startTime, false));
+                this.melodys.Add(new NoteEvent(note, Environment.TickCount - startTime, false));
 
 
             if (token[1] == "1")
@@ -295,14 +295,14 @@ namespace PianoTouch
         private void changeColor(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             RibbonGalleryItem item = e.NewValue as RibbonGalleryItem;
-            int pram = melodyColors[item.Content.ToString()];
-            midiout.ProgramChange(0, pram);
+            int program = melodyColors[item.Content.ToString()];
+            midiout.ProgramChange(0, program);
         }
 
         private void selectColor_Click(object sender, RoutedEventArgs e)
         {
-            bool isVisble = this.listbox1.Visibility == Visibility.Visible;
-            this.listbox1.Visibility = isVisble ? Visibility.Hidden : Visibility.Visible;
+            bool isVisible = this.listbox1.Visibility == Visibility.Visible;
+            this.listbox1.Visibility = isVisible ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void listbox1_MouseUp(object sender, MouseButtonEventArgs e)
@@ -311,8 +311,8 @@ namespace PianoTouch
             this.listbox1.Visibility = Visibility.Hidden;
             if (listbox1.SelectedItem == null)
                 return;
-            int pram = melodyColors[listbox1.SelectedItem.ToString()];
-            midiout.ProgramChange(0, pram);
+            int program = melodyColors[listbox1.SelectedItem.ToString()];
+            midiout.ProgramChange(0, program);
         }
         
         private void recordButton_Click(object sender, RoutedEventArgs e)

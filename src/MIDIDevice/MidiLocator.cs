@@ -19,13 +19,13 @@ namespace PianoTouch
     public struct NoteEvent
     {
         public int Note;
-        public int Velocity;
+        public int Time;
         public bool IsDown;
 
-        public NoteEvent(int notevalue, int velocity, bool isNoteOn)
+        public NoteEvent(int notevalue, int time, bool isNoteOn)
         {
             this.Note = notevalue;
-            this.Velocity = velocity;
+            this.Time = time;
             this.IsDown = isNoteOn;
         }
     }

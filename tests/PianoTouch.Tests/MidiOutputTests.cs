@@ -42,10 +42,10 @@ namespace PianoTouch
         [Fact]
         public void KeyB0SendsNoteOnAndNoteOffForNote47()
         {
-            int blankColor = int.Parse("-13,0".Split(',')[0]);
+            int note = int.Parse("-13,0".Split(',')[0]);
             midiout.Open(0);
-            midiout.NoteOn(0, 60 + blankColor, 127);
-            midiout.NoteOff(0, 60 + blankColor);
+            midiout.NoteOn(0, 60 + note, 127);
+            midiout.NoteOff(0, 60 + note);
             midiout.Close();
             Assert.Equal(new[] { "short 0 7F2F90", "short 0 002F80", "close 0 000000" }, Taken());
         }
