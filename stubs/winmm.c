@@ -4,7 +4,7 @@
  * on Linux. It is not the real library and makes no sound: it holds two
  * output devices of its own, opens and closes them, and records every short
  * message, reset and close that reaches an open device, for the tests to read.
- * tests/PianoTouch.Tests builds it as winmm.dll.so and Winmm.dll.so.
+ * tests/PianoTouch.Tests builds it as winmm.dll.so.
  */
 #include <stdio.h>
 #include <string.h>

@@ -27,9 +27,9 @@ namespace PianoTouch
         protected static extern int midiOutReset(int hMidiOut);
 
         [DllImport("winmm.dll")]
-        protected static extern int midiOutGetDevCaps(int hMidiOut, ref MidiOutCaps devcaps, int uDeviceID);
+        protected static extern int midiOutGetDevCaps(int uDeviceID, ref MidiOutCaps devcaps, int cbMidiOutCaps);
 
-        [DllImport("Winmm.dll", CharSet = CharSet.Auto)]
+        [DllImport("winmm.dll", CharSet = CharSet.Auto)]
         private static extern int midiOutGetNumDevs();
 
 
@@ -64,36 +64,33 @@ namespace PianoTouch
         /// <summary>
         /// Sends a program change message to the specified MIDI output device.
         /// </summary>
-        /// <param name="bStatus">The MIDI channel that will be used.</param>
-        /// <param name="bData">The program number</param>        
-        public void ProgramChange(int bStatus, int bData)
+        /// <param name="channel">The MIDI channel that will be used.</param>
+        /// <param name="program">The program number</param>        
+        public void ProgramChange(int channel, int program)
         {
-            uint iMsg = 0;
-            iMsg += ((uint)(0xC0 + bStatus));
-            iMsg += ((uint)(256 * bData));
+            uint iMsg = (uint)(0xC0 + channel);
+            iMsg += ((uint)(256 * program));
             midiOutShortMsg(hMidi, iMsg);
         }
 
         /// <summary>
         /// Sends a note-on message to the specified MIDI output device.
         /// </summary>
-        /// <param name="bStatus">The MIDI channel that will hold the note.</param>
-        /// <param name="bData1">Note Value</param>
-        /// <param name="bData2">Velocity</param>
-        public void NoteOn(int bStatus, int bData1, int bData2)
+        /// <param name="channel">The MIDI channel that will hold the note.</param>
+        /// <param name="note">Note Value</param>
+        /// <param name="velocity">Velocity</param>
+        public void NoteOn(int channel, int note, int velocity)
         {
-            uint iMsg = 0;
-            iMsg = 0x90 + (uint)bStatus;
-            iMsg += (uint)(256 * bData1);
-            iMsg += (uint)(65536 * bData2);
+            uint iMsg = 0x90 + (uint)channel;
+            iMsg += (uint)(256 * note);
+            iMsg += (uint)(65536 * velocity);
             midiOutShortMsg(hMidi, iMsg);
         }
 
-        public void NoteOff(int bStatus, int bData1)
+        public void NoteOff(int channel, int note)
         {
-            uint iMsg = 0;
-            iMsg = 0x80 + (uint)bStatus;
-            iMsg += (uint)(256 * bData1);
+            uint iMsg = 0x80 + (uint)channel;
+            iMsg += (uint)(256 * note);
             midiOutShortMsg(hMidi, iMsg);
         }
         /// <summary>
